@@ -78,7 +78,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
 namespace Autodesk.AutoCAD.EditorInput
 {
-    public enum PromptStatus { OK, Cancel, Error }
+    public enum PromptStatus { OK, Cancel }
 
     public class PromptPointOptions
     {
