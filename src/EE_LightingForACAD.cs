@@ -219,7 +219,7 @@ namespace EE_LightingForACAD
                     busbar1.EndPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset, 0.0);
                     busbar1.Linetype = "Continuous";
                     ObjectId objId = default(ObjectId);
-                    BlockTableRecord currSpaceBTR = trans.GetObject(blockdb.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
+                    BlockTableRecord currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                     objId = currSpaceBTR.AppendEntity(busbar1);
                     trans.AddNewlyCreatedDBObject(busbar1, true);
                     // +3
@@ -228,7 +228,7 @@ namespace EE_LightingForACAD
                     busbar2.EndPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset, 0.0);
                     busbar2.Linetype = "ACAD_ISO02W100";
                     busbar2.LinetypeScale = 0.2;
-                    currSpaceBTR = trans.GetObject(blockdb.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
+                    currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                     objId = currSpaceBTR.AppendEntity(busbar2);
                     trans.AddNewlyCreatedDBObject(busbar2, true);
                     // +6
@@ -237,7 +237,7 @@ namespace EE_LightingForACAD
                     busbar3.EndPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * 2, 0.0);
                     busbar3.Linetype = "ACAD_ISO02W100";
                     busbar3.LinetypeScale = 0.2;
-                    currSpaceBTR = trans.GetObject(blockdb.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
+                    currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                     objId = currSpaceBTR.AppendEntity(busbar3);
                     trans.AddNewlyCreatedDBObject(busbar3, true);
 
@@ -250,7 +250,7 @@ namespace EE_LightingForACAD
                         busbarFiveEnd.EndPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * j - busbarToBusbarOffset / 2.0, 0.0);
                         busbarFiveEnd.Linetype = "Continuous";
                         busbarFiveEnd.LinetypeScale = 0.2;
-                        currSpaceBTR = trans.GetObject(blockdb.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
+                        currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                         objId = currSpaceBTR.AppendEntity(busbarFiveEnd);
                         trans.AddNewlyCreatedDBObject(busbarFiveEnd, true);
                     }
@@ -351,12 +351,10 @@ namespace EE_LightingForACAD
                         boxMainLine1 = polyphemus.oneBox[i].boxGroupe[j].switcherFirstLine;
                         boxMainLine2 = polyphemus.oneBox[i].boxGroupe[j].switcherSecondLine;
 
-                        // Reserve groups clear only lines 4 and 5. Lines 6 to 9 keep the previous
-                        // group's contactor labels.
                         if (polyphemus.oneBox[i].boxGroupe[j].gTypeUser == "Резерв")
                         //Для не использованных автоматов атрибуты заполняются пустыми символами
                         {
-                            boxMainLine4 = ""; boxMainLine5 = "";
+                            boxMainLine4 = ""; boxMainLine5 = ""; boxMainLine6 = ""; swLine1 = ""; swLine2 = "";
                         }
                         else
                         {
@@ -714,7 +712,7 @@ namespace EE_LightingForACAD
                 {
                     // Adds one row for each SpecLine, so row i+1 holds specSort[i]. Row 0, the
                     // header, must already exist in the table built from the style template.
-                    tb.InsertRows(10 + i, specTableRowHeight, 1);
+                    tb.InsertRows(i + 1, specTableRowHeight, 1);
                     for (int j = 0; j < specCountColumn; ++j)
                     {
                         tb.Cells[i + 1, j].TextHeight = 2.5;
@@ -828,6 +826,7 @@ namespace EE_LightingForACAD
                 }
             }
 
+            font.Dispose();
             return resultSpec;
         }
 

@@ -53,7 +53,7 @@ namespace EE_LightingForACAD.Tests
                 "Schneider Electric_101 (130,-37,0) LINE1=QF-2 LINE2=iC60N 1P LINE3=C16A LINE4=L2 LINE5=гр.2 - 0.8-0.95-3.8-30 LINE6=24 - 0.6-ВВГнг(А)-LS-3x1.5 LINE7=КМ-1 LINE8=iCT 25A LINE9=1НО Type=КМ НО",
                 "Schneider Electric_301 (160,-37,0) LINE1=QFD-1 LINE2=iID 2P LINE3=16A 30мА LINE4=L2 LINE5=гр.3 - 1.2-0.9-5.8-15 LINE6=18 - 0.4-ВВГнг(А)-LS-3x2.5 LINE7= LINE8= LINE9= Type=Без КМ",
                 "Schneider Electric_103 (190,-37,0) LINE1=QF-3 LINE2=iC60N 3P LINE3=C16A LINE4=L2 LINE5=гр.4 - 2-0.92-3.3-25 LINE6=50 - 0.5-ВВГнг(А)-LS-5x2.5 LINE7=КМ-2 LINE8=iCT 25A LINE9=1НЗ Type=КМ НЗ",
-                "Schneider Electric_101 (220,-37,0) LINE1=QF-4 LINE2=iC60N 1P LINE3=C10A LINE4=L3 LINE5= LINE6= LINE7=КМ-2 LINE8=iCT 25A LINE9=1НЗ Type=Резерв",
+                "Schneider Electric_101 (220,-37,0) LINE1=QF-4 LINE2=iC60N 1P LINE3=C10A LINE4=L3 LINE5= LINE6= LINE7= LINE8= LINE9= Type=Резерв",
                 "Schneider Electric_101 (100,-337,0) LINE1=QF-1 LINE2=iC60N 1P LINE3=C10A LINE4=L1 LINE5=А-1 - 0.3-0.9-1.5-40 LINE6=12 - 0.4-ВВГнг(А)-FRLS-4x1.5 LINE7=КМ-1 LINE8=iCT 25A LINE9=1НО Type=КМ НО",
                 "Schneider Electric_103 (130,-337,0) LINE1=QF-2 LINE2=iC60N 3P LINE3=C10A LINE4=L1 LINE5=А-1 - 0.9-0.9-1.5-35 LINE6=31.5 - 0.5-ВВГнг(А)-FRLS-2x3x1.5 LINE7=КМ-2 LINE8=iCT 25A LINE9=1НЗ Type=КМ НЗ",
                 "Schneider Electric_101 (160,-337,0) LINE1=QF-3 LINE2=iC60N 1P LINE3=C10A LINE4=L2 LINE5=А-1 - 0.3-0.9-1.5-25 LINE6=7.5 - 0.2-ВВГнг(А)-FRLS-3x1.5 LINE7= LINE8= LINE9= Type=Без КМ",
@@ -64,11 +64,14 @@ namespace EE_LightingForACAD.Tests
                 Assert.Contains(line + "\n", output);
         }
 
-        [Fact]
-        public void SpWritesTheHeaderAndTheWrappedLines()
+        [Theory]
+        [InlineData(10, 17)]
+        [InlineData(2, 9)]
+        public void SpWritesTheHeaderAndTheWrappedLines(int templateRows, int tableRows)
         {
+            File.WriteAllText(Library, File.ReadAllText(Library).Replace("spA3;10;", "spA3;" + templateRows + ";"));
             string output = Run("sp\n" + Scheme + "\n0,-700\n");
-            Assert.Contains("Table (0,-700,0) 17x9 column width 0\n"
+            Assert.Contains("Table (0,-700,0) " + tableRows + "x9 column width 0\n"
                 + "  | Поз. | Наименование и техническая характеристика | Тип, марка, обозначение документа, опросного листа | Код продукции | Поставщик | Ед. изме- рения | Кол. | Масса 1 ед. кг | Примечание |\n"
                 + "  | 1 | Светильник светодиодный | ДПО-40 | 1234567 | Световые | шт. | 12 | 1.2 |  |\n"
                 + "  |  | ДПО-40 IP65 с блоком |  |  | технологии |  |  |  |  |\n"
