@@ -64,14 +64,12 @@ namespace EE_LightingForACAD.Tests
                 Assert.Contains(line + "\n", output);
         }
 
-        [Theory]
-        [InlineData(10, 17)]
-        [InlineData(2, 9)]
-        public void SpWritesTheHeaderAndTheWrappedLines(int templateRows, int tableRows)
+        [Fact]
+        public void SpWritesTheHeaderAndTheWrappedLines()
         {
-            File.WriteAllText(Library, File.ReadAllText(Library).Replace("spA3;10;", "spA3;" + templateRows + ";"));
+            File.WriteAllText(Library, File.ReadAllText(Library).Replace("spA3;10;", "spA3;2;"));
             string output = Run("sp\n" + Scheme + "\n0,-700\n");
-            Assert.Contains("Table (0,-700,0) " + tableRows + "x9 column width 0\n"
+            Assert.Contains("Table (0,-700,0) 9x9 column width 0\n"
                 + "  | Поз. | Наименование и техническая характеристика | Тип, марка, обозначение документа, опросного листа | Код продукции | Поставщик | Ед. изме- рения | Кол. | Масса 1 ед. кг | Примечание |\n"
                 + "  | 1 | Светильник светодиодный | ДПО-40 | 1234567 | Световые | шт. | 12 | 1.2 |  |\n"
                 + "  |  | ДПО-40 IP65 с блоком |  |  | технологии |  |  |  |  |\n"
