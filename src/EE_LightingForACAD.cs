@@ -77,10 +77,10 @@ namespace EE_LightingForACAD
             string filename = dlg.Filename;
 
             My_IO_DLL io = new My_IO_DLL();
-            LightingVar polyphemus = new LightingVar();
+            LightingVar scheme = new LightingVar();
             try
             {
-                polyphemus = io.LoadConfiguration(filename);
+                scheme = io.LoadConfiguration(filename);
             }
             catch (System.Exception ex)
             { ed.WriteMessage("\nОшибка загрузки файла однолинейной схемы\": {0} - работа прекращена.", ex.Message); return; }
@@ -130,7 +130,7 @@ namespace EE_LightingForACAD
                 blockToInsert = "Schneider Electric_LeftSide";
                 // Each box is drawn in its own band of the drawing, stepped down by
                 // availableOffset. For example, box 2 starts at y0 - 600.
-                for (int iAB = 0; iAB < polyphemus.oneBox.Count; ++iAB)
+                for (int iAB = 0; iAB < scheme.oneBox.Count; ++iAB)
                 {
                     // The bt indexer throws if the named block is missing, so EEL.dwg must define
                     // every "Schneider Electric_*" block that is used.
@@ -146,14 +146,14 @@ namespace EE_LightingForACAD
 
                 // Добавляем в каждый блок соответсвующие атрибуты
                 blockToInsert = "Schneider Electric_803";
-                for (int i = 0; i < polyphemus.oneBox.Count; ++i)
+                for (int i = 0; i < scheme.oneBox.Count; ++i)
                 {
-                    boxName = polyphemus.oneBox[i].boxNameAndPref.boxName;
-                    boxMainLine1 = polyphemus.oneBox[i].boxMainLabel.boxFirstLine;
-                    boxMainLine2 = polyphemus.oneBox[i].boxMainLabel.boxSecondLine;
-                    boxMainLine3 = "Pу=" + Math.Round(polyphemus.oneBox[i].boxMainLabel.powerFull, 2) + "кВт";
-                    boxMainLine4 = "Pр=" + Math.Round(polyphemus.oneBox[i].boxMainLabel.powerCalculated, 2) + "кВт";
-                    boxMainLine5 = "Iр=" + Math.Round(polyphemus.oneBox[i].boxMainLabel.currentCalculated, 2) + "А";
+                    boxName = scheme.oneBox[i].boxNameAndPref.boxName;
+                    boxMainLine1 = scheme.oneBox[i].boxMainLabel.boxFirstLine;
+                    boxMainLine2 = scheme.oneBox[i].boxMainLabel.boxSecondLine;
+                    boxMainLine3 = "Pу=" + Math.Round(scheme.oneBox[i].boxMainLabel.powerFull, 2) + "кВт";
+                    boxMainLine4 = "Pр=" + Math.Round(scheme.oneBox[i].boxMainLabel.powerCalculated, 2) + "кВт";
+                    boxMainLine5 = "Iр=" + Math.Round(scheme.oneBox[i].boxMainLabel.currentCalculated, 2) + "А";
 
                     BlockTableRecord btrSource = bt[blockToInsert].GetObject(OpenMode.ForRead) as BlockTableRecord;
                     BlockTableRecord btrDest = bt[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForWrite) as BlockTableRecord;
@@ -216,7 +216,7 @@ namespace EE_LightingForACAD
                     busbar1.StartPoint = new Point3d(x0 + busbarXOffset, y0 + i * availableOffset + busbarYOffset, 0.0);
                     // The busbar runs from x0+75 to past the last group. For example, 4 groups
                     // give an end at x0 + 75 + 4·30 + 10 = x0 + 205.
-                    busbar1.EndPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset, 0.0);
+                    busbar1.EndPoint = new Point3d(x0 + busbarXOffset + scheme.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset, 0.0);
                     busbar1.Linetype = "Continuous";
                     ObjectId objId = default(ObjectId);
                     BlockTableRecord currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
@@ -225,7 +225,7 @@ namespace EE_LightingForACAD
                     // +3
                     Line busbar2 = new Line();
                     busbar2.StartPoint = new Point3d(x0 + busbarXOffset, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset, 0.0);
-                    busbar2.EndPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset, 0.0);
+                    busbar2.EndPoint = new Point3d(x0 + busbarXOffset + scheme.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset, 0.0);
                     busbar2.Linetype = "ACAD_ISO02W100";
                     busbar2.LinetypeScale = 0.2;
                     currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
@@ -234,7 +234,7 @@ namespace EE_LightingForACAD
                     // +6
                     Line busbar3 = new Line();
                     busbar3.StartPoint = new Point3d(x0 + busbarXOffset, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * 2, 0.0);
-                    busbar3.EndPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * 2, 0.0);
+                    busbar3.EndPoint = new Point3d(x0 + busbarXOffset + scheme.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * 2, 0.0);
                     busbar3.Linetype = "ACAD_ISO02W100";
                     busbar3.LinetypeScale = 0.2;
                     currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
@@ -246,8 +246,8 @@ namespace EE_LightingForACAD
                     for (int j = 0; j < 3; ++j)
                     {
                         Line busbarFiveEnd = new Line();
-                        busbarFiveEnd.StartPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * j + busbarToBusbarOffset / 2.0, 0.0);
-                        busbarFiveEnd.EndPoint = new Point3d(x0 + busbarXOffset + polyphemus.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * j - busbarToBusbarOffset / 2.0, 0.0);
+                        busbarFiveEnd.StartPoint = new Point3d(x0 + busbarXOffset + scheme.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * j + busbarToBusbarOffset / 2.0, 0.0);
+                        busbarFiveEnd.EndPoint = new Point3d(x0 + busbarXOffset + scheme.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset - groupToBusbarOffset * j - busbarToBusbarOffset / 2.0, 0.0);
                         busbarFiveEnd.Linetype = "Continuous";
                         busbarFiveEnd.LinetypeScale = 0.2;
                         currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
@@ -258,11 +258,11 @@ namespace EE_LightingForACAD
 
                 //Вставка выключателя аварийного отключения
                 blockToInsert = "Schneider Electric_203";
-                for (int i = 0; i < polyphemus.oneBox.Count; ++i)
+                for (int i = 0; i < scheme.oneBox.Count; ++i)
                 {
                     boxName = "QS1";
-                    boxMainLine1 = polyphemus.oneBox[i].boxMainLabel.enteringConnectionFirstLine;
-                    boxMainLine2 = polyphemus.oneBox[i].boxMainLabel.enteringConnectionSecondLine;
+                    boxMainLine1 = scheme.oneBox[i].boxMainLabel.enteringConnectionFirstLine;
+                    boxMainLine2 = scheme.oneBox[i].boxMainLabel.enteringConnectionSecondLine;
 
                     BlockTableRecord btrSource = bt[blockToInsert].GetObject(OpenMode.ForRead) as BlockTableRecord;
                     BlockTableRecord btrDest = bt[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForWrite) as BlockTableRecord;
@@ -306,7 +306,7 @@ namespace EE_LightingForACAD
                 }
 
                 //Вставка группы автоматов
-                for (int i = 0; i < polyphemus.oneBox.Count; ++i)
+                for (int i = 0; i < scheme.oneBox.Count; ++i)
                 {
                     // The QF, QFD and KM counters restart at 1 for each box, so the labels are
                     // numbered within a box.
@@ -314,10 +314,10 @@ namespace EE_LightingForACAD
                     int countQFD = 1;
                     int countContact = 1;
 
-                    for (int j = 0; j < polyphemus.oneBox[i].boxGroupe.Count; ++j)
+                    for (int j = 0; j < scheme.oneBox[i].boxGroupe.Count; ++j)
                     {
                     //Проверка групп для корректного отображения 
-                        if (polyphemus.oneBox[i].boxGroupe[j].gTypeUser == "Роз.быт.")
+                        if (scheme.oneBox[i].boxGroupe[j].gTypeUser == "Роз.быт.")
                         //Если тип РОЗБыт выбирается блок и подписывается как QFD
                         {
                             blockToInsert = "Schneider Electric_301";
@@ -327,7 +327,7 @@ namespace EE_LightingForACAD
                         {
                             //В остальных случаях пишится QF с иным индексом и если это 3-х фазная то блок 103
                             boxName = "QF-" + countQF++;
-                            if (polyphemus.oneBox[i].boxGroupe[j].gNumberPhases == "3-х фазн.")
+                            if (scheme.oneBox[i].boxGroupe[j].gNumberPhases == "3-х фазн.")
                             blockToInsert = "Schneider Electric_103";
                             else
                             //И блок 101 с записью под какой фазой он находится
@@ -336,7 +336,7 @@ namespace EE_LightingForACAD
                                 // boxMainLine3 is set only on this path, so QFD and three-phase
                                 // blocks show whatever was left in it before, whether from the box
                                 // label or from an earlier group.
-                                switch (polyphemus.oneBox[i].boxGroupe[j].gNumberPhases)
+                                switch (scheme.oneBox[i].boxGroupe[j].gNumberPhases)
                                 {
                                     case "A":
                                         boxMainLine3 = "L1"; break;
@@ -348,10 +348,10 @@ namespace EE_LightingForACAD
                             }
                         }
 
-                        boxMainLine1 = polyphemus.oneBox[i].boxGroupe[j].switcherFirstLine;
-                        boxMainLine2 = polyphemus.oneBox[i].boxGroupe[j].switcherSecondLine;
+                        boxMainLine1 = scheme.oneBox[i].boxGroupe[j].switcherFirstLine;
+                        boxMainLine2 = scheme.oneBox[i].boxGroupe[j].switcherSecondLine;
 
-                        if (polyphemus.oneBox[i].boxGroupe[j].gTypeUser == "Резерв")
+                        if (scheme.oneBox[i].boxGroupe[j].gTypeUser == "Резерв")
                         //Для не использованных автоматов атрибуты заполняются пустыми символами
                         {
                             boxMainLine4 = ""; boxMainLine5 = ""; boxMainLine6 = ""; swLine1 = ""; swLine2 = "";
@@ -359,26 +359,26 @@ namespace EE_LightingForACAD
                         else
                         {
                             //Задамся правилом что 1. в подпись QF, не кривовато, но пусть будет
-                            if (polyphemus.oneBox[i].boxNameAndPref.insertNumberGroupe)
+                            if (scheme.oneBox[i].boxNameAndPref.insertNumberGroupe)
                                 groupeNumber = (j + 1).ToString();
                             else
                                 groupeNumber = "";
-                            boxMainLine4 = polyphemus.oneBox[i].boxNameAndPref.prefixStart + groupeNumber + polyphemus.oneBox[i].boxNameAndPref.prefixEnd
-                                + " - " + polyphemus.oneBox[i].boxGroupe[j].gPowerFull + "-"
-                                + polyphemus.oneBox[i].boxGroupe[j].gCos + "-"
-                                + polyphemus.oneBox[i].boxGroupe[j].gCurrentFull + "-"
-                                + polyphemus.oneBox[i].boxGroupe[j].gCableLenght;
+                            boxMainLine4 = scheme.oneBox[i].boxNameAndPref.prefixStart + groupeNumber + scheme.oneBox[i].boxNameAndPref.prefixEnd
+                                + " - " + scheme.oneBox[i].boxGroupe[j].gPowerFull + "-"
+                                + scheme.oneBox[i].boxGroupe[j].gCos + "-"
+                                + scheme.oneBox[i].boxGroupe[j].gCurrentFull + "-"
+                                + scheme.oneBox[i].boxGroupe[j].gCableLenght;
                             //Подпись PvL
                             string cableType;
-                            if (polyphemus.oneBox[i].boxNameAndPref.emergency)
-                                cableType = polyphemus.pSetUp.emCableType;
+                            if (scheme.oneBox[i].boxNameAndPref.emergency)
+                                cableType = scheme.pSetUp.emCableType;
                             else
-                                cableType = polyphemus.pSetUp.workCableType;
+                                cableType = scheme.pSetUp.workCableType;
                             string coreCount;
-                            if (polyphemus.oneBox[i].boxNameAndPref.emergency)
+                            if (scheme.oneBox[i].boxNameAndPref.emergency)
                             {
                                 bool emLoadIsBap = false;
-                                foreach (LightUnit unit in polyphemus.oneBox[i].boxGroupe[j].gEquipment)
+                                foreach (LightUnit unit in scheme.oneBox[i].boxGroupe[j].gEquipment)
                                 {
                                     if (unit.bap == true)
                                     {
@@ -387,15 +387,15 @@ namespace EE_LightingForACAD
                                     }
                                 }
 
-                                if (polyphemus.oneBox[i].boxGroupe[j].gNumberPhases == "3-х фазн.")
+                                if (scheme.oneBox[i].boxGroupe[j].gNumberPhases == "3-х фазн.")
                                 {
-                                    if (polyphemus.oneBox[i].boxGroupe[j].gContactor.ToLower() != "нет")
+                                    if (scheme.oneBox[i].boxGroupe[j].gContactor.ToLower() != "нет")
                                     {
                                         // For an emergency box with a contactor, the cable gets
                                         // the double-core count only when a second emergency cable
                                         // length is set and at least one unit in the group has bap
                                         // set.
-                                        if ((polyphemus.pSetUp.leghtEmCable2 == 0) || !emLoadIsBap)
+                                        if ((scheme.pSetUp.leghtEmCable2 == 0) || !emLoadIsBap)
                                             coreCount = "5x";
                                         else
                                             coreCount = "2x3x";
@@ -406,9 +406,9 @@ namespace EE_LightingForACAD
                                 }
                                 else
                                 {
-                                    if (polyphemus.oneBox[i].boxGroupe[j].gContactor.ToLower() != "нет")
+                                    if (scheme.oneBox[i].boxGroupe[j].gContactor.ToLower() != "нет")
                                     {
-                                        if ((polyphemus.pSetUp.leghtEmCable2 == 0) || !emLoadIsBap)
+                                        if ((scheme.pSetUp.leghtEmCable2 == 0) || !emLoadIsBap)
                                             coreCount = "3x";
                                         else
                                             coreCount = "4x";
@@ -419,20 +419,20 @@ namespace EE_LightingForACAD
                             }
                             else
                             {
-                                if (polyphemus.oneBox[i].boxGroupe[j].gNumberPhases == "3-х фазн.")
+                                if (scheme.oneBox[i].boxGroupe[j].gNumberPhases == "3-х фазн.")
                                     coreCount = "5x";
                                 else
                                     coreCount = "3x";
                             }
 
                             // The first part of this label is power times cable length.
-                            boxMainLine5 = "" + polyphemus.oneBox[i].boxGroupe[j].gPowerFull *  polyphemus.oneBox[i].boxGroupe[j].gCableLenght + " - "+ polyphemus.oneBox[i].boxGroupe[j].gVoltageLoss + "-" + cableType + "-" + coreCount + polyphemus.oneBox[i].boxGroupe[j].gCableCross;
+                            boxMainLine5 = "" + scheme.oneBox[i].boxGroupe[j].gPowerFull *  scheme.oneBox[i].boxGroupe[j].gCableLenght + " - "+ scheme.oneBox[i].boxGroupe[j].gVoltageLoss + "-" + cableType + "-" + coreCount + scheme.oneBox[i].boxGroupe[j].gCableCross;
 
-                            if (polyphemus.oneBox[i].boxGroupe[j].gContactor.ToLower() != "нет")
+                            if (scheme.oneBox[i].boxGroupe[j].gContactor.ToLower() != "нет")
                             {
                                 boxMainLine6 = "КМ-" + countContact++;
-                                swLine1 = polyphemus.oneBox[i].boxGroupe[j].contactorFirstLine;
-                                swLine2 = polyphemus.oneBox[i].boxGroupe[j].contactorSecondLine;
+                                swLine1 = scheme.oneBox[i].boxGroupe[j].contactorFirstLine;
+                                swLine2 = scheme.oneBox[i].boxGroupe[j].contactorSecondLine;
                             }
                             else
                             {
@@ -468,12 +468,12 @@ namespace EE_LightingForACAD
                                         // The contactor string is compared exactly here, so any
                                         // casing of "нет" other than "Нет" or "нет" leaves Type
                                         // unchanged. The text checks elsewhere use ToLower.
-                                        switch (polyphemus.oneBox[i].boxGroupe[j].gContactor)
+                                        switch (scheme.oneBox[i].boxGroupe[j].gContactor)
                                         {
                                             //Нет контактора использует исходный блок, если тип резевр, то со своим типом
                                             case "Нет":
                                             case "нет":
-                                                if (polyphemus.oneBox[i].boxGroupe[j].gTypeUser == "Резерв")
+                                                if (scheme.oneBox[i].boxGroupe[j].gTypeUser == "Резерв")
                                                     prop.Value = values[4];
                                                 else
                                                     prop.Value = values[1];
@@ -557,7 +557,7 @@ namespace EE_LightingForACAD
                 TableStyle tableStyle = trans.GetObject(styleDictionary.GetAt(specTableStyleName), OpenMode.ForRead) as TableStyle;
                 TableTemplate tblTemplate = trans.GetObject(tableStyle.Template, OpenMode.ForRead) as TableTemplate;
 
-                for (int i = 0; i < polyphemus.oneBox.Count; ++i)
+                for (int i = 0; i < scheme.oneBox.Count; ++i)
                 {
                     Table tb = new Table();
                     tb.CopyFrom(tblTemplate, TableCopyOptions.CopyDataTypeAndFormat);
@@ -566,7 +566,7 @@ namespace EE_LightingForACAD
                     // SetSize takes rows first and columns second, so this gives 3 rows, one for
                     // the name, one for power and one for current, and one column per group. Every
                     // group must therefore have its three cells filled in the loop below.
-                    tb.SetSize(specTableColumnCount, polyphemus.oneBox[i].boxGroupe.Count);
+                    tb.SetSize(specTableColumnCount, scheme.oneBox[i].boxGroupe.Count);
                     tb.Position = new Point3d(x0 + emergencyConOffset, y0 + textTableOffset + i * availableOffset, 0.0);
                     tb.ScaleFactors = new Scale3d(1.0, 1.0, 1.0);
 
@@ -577,7 +577,7 @@ namespace EE_LightingForACAD
                     btr.AppendEntity(tb);
                     trans.AddNewlyCreatedDBObject(tb, true);
 
-                    for (int j = 0; j < polyphemus.oneBox[i].boxGroupe.Count; ++j)
+                    for (int j = 0; j < scheme.oneBox[i].boxGroupe.Count; ++j)
                     {
                         // Rows 0 to 2 are name, power and current; each group j fills its own
                         // column.
@@ -587,9 +587,9 @@ namespace EE_LightingForACAD
                         tb.Cells[0, j].Alignment = CellAlignment.MiddleCenter;
                         tb.Cells[1, j].Alignment = CellAlignment.MiddleCenter;
                         tb.Cells[2, j].Alignment = CellAlignment.MiddleCenter;
-                        tb.Cells[0, j].SetValue(polyphemus.oneBox[i].boxGroupe[j].gUserName, 0);
-                        tb.Cells[1, j].SetValue(polyphemus.oneBox[i].boxGroupe[j].gPowerFull + "", 0);
-                        tb.Cells[2, j].SetValue(polyphemus.oneBox[i].boxGroupe[j].gCurrentFull + "", 0);
+                        tb.Cells[0, j].SetValue(scheme.oneBox[i].boxGroupe[j].gUserName, 0);
+                        tb.Cells[1, j].SetValue(scheme.oneBox[i].boxGroupe[j].gPowerFull + "", 0);
+                        tb.Cells[2, j].SetValue(scheme.oneBox[i].boxGroupe[j].gCurrentFull + "", 0);
                     }
                 }
                 trans.Commit();
@@ -645,10 +645,10 @@ namespace EE_LightingForACAD
             string filename = dlg.Filename;
 
             My_IO_DLL io = new My_IO_DLL();
-            LightingVar polyphemus = new LightingVar();
+            LightingVar scheme = new LightingVar();
             try
             {
-                polyphemus = io.LoadConfiguration(filename);
+                scheme = io.LoadConfiguration(filename);
             }
             catch (System.Exception ex)
             { ed.WriteMessage("\nОшибка загрузки файла с однолинейными схемами\": {0} - работа прекращена.", ex.Message); return; }
@@ -659,10 +659,10 @@ namespace EE_LightingForACAD
             if (!(ppr.Status == PromptStatus.OK)) return;
 
             //Получение итоговой спецификации
-            List<Unit> complitedSpec = polyphemus.compliteSpecification;
+            List<Unit> complitedSpec = scheme.compliteSpecification;
 
             //Создание строк специфиации с учетом ширины ячеек
-            List<SpecLine> specSort = Specification(complitedSpec,polyphemus.pSetUp);
+            List<SpecLine> specSort = Specification(complitedSpec,scheme.pSetUp);
 
             //Устанавливаем ориентиры для вывода таблицы
             int specCountColumn = 9;
