@@ -44,7 +44,7 @@ namespace EE_LightingForACAD
                 using (Database tempdb = new Database(false, true))
                 {
                     tempdb.ReadDwgFile(blockfileName, FileShare.Read, true, ""); // Read the DWG into a side database
-                    bool isnotation = tempdb.AnnotativeDwg; // save for comparison
+                    bool isAnnotative = tempdb.AnnotativeDwg; // save for comparison
                     // Insert copies the whole side database in as one block definition. The
                     // preserveSourceDatabase argument is false, which allows the insert to consume
                     // tempdb; tempdb is disposed at the end of the using block.
@@ -52,7 +52,7 @@ namespace EE_LightingForACAD
 
                     // An annotative source drawing makes the inserted block definition annotative,
                     // so the flag is cleared to keep references at a fixed scale.
-                    if (isnotation)
+                    if (isAnnotative)
                     {
                         Transaction trans = blockdb.TransactionManager.StartTransaction();
                         using (trans)
@@ -617,10 +617,10 @@ namespace EE_LightingForACAD
                 using (Database tempdb = new Database(false, true))
                 {
                     tempdb.ReadDwgFile(blockfileName, FileShare.Read, true, ""); // Read the DWG into a side database
-                    bool isnotation = tempdb.AnnotativeDwg; // save for comparison
+                    bool isAnnotative = tempdb.AnnotativeDwg; // save for comparison
                     ObjectId blkdefid = blockdb.Insert(blockname, tempdb, false); // Add the block table record from the other drawing to this database
 
-                    if (isnotation)
+                    if (isAnnotative)
                     {
                         Transaction trans = blockdb.TransactionManager.StartTransaction();
                         using (trans)
