@@ -130,13 +130,13 @@ namespace EE_LightingForACAD
                 blockToInsert = "Schneider Electric_LeftSide";
                 // Each box is drawn in its own band of the drawing, stepped down by
                 // availableOffset. For example, box 2 starts at y0 - 600.
-                for (int iAB = 0; iAB < scheme.oneBox.Count; ++iAB)
+                for (int i = 0; i < scheme.oneBox.Count; ++i)
                 {
                     // The bt indexer throws if the named block is missing, so EEL.dwg must define
                     // every "Schneider Electric_*" block that is used.
                     BlockTableRecord btrSource = bt[blockToInsert].GetObject(OpenMode.ForRead) as BlockTableRecord;
                     BlockTableRecord btrDest = bt[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForWrite) as BlockTableRecord;
-                    Point3d insertionPointW2 = new Point3d(x0, y0 + iAB * availableOffset, 0.0);
+                    Point3d insertionPointW2 = new Point3d(x0, y0 + i * availableOffset, 0.0);
                     using (BlockReference br = new BlockReference(insertionPointW2, btrSource.ObjectId))
                     {
                         btrDest.AppendEntity(br);
