@@ -218,9 +218,8 @@ namespace EE_LightingForACAD
                     // give an end at x0 + 75 + 4·30 + 10 = x0 + 205.
                     busbar1.EndPoint = new Point3d(x0 + busbarXOffset + scheme.oneBox[i].boxGroupe.Count * groupeOffset + 10.0, y0 + i * availableOffset + busbarYOffset, 0.0);
                     busbar1.Linetype = "Continuous";
-                    ObjectId objId = default(ObjectId);
                     BlockTableRecord currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
-                    objId = currSpaceBTR.AppendEntity(busbar1);
+                    currSpaceBTR.AppendEntity(busbar1);
                     trans.AddNewlyCreatedDBObject(busbar1, true);
                     // +3
                     Line busbar2 = new Line();
@@ -229,7 +228,7 @@ namespace EE_LightingForACAD
                     busbar2.Linetype = "ACAD_ISO02W100";
                     busbar2.LinetypeScale = 0.2;
                     currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
-                    objId = currSpaceBTR.AppendEntity(busbar2);
+                    currSpaceBTR.AppendEntity(busbar2);
                     trans.AddNewlyCreatedDBObject(busbar2, true);
                     // +6
                     Line busbar3 = new Line();
@@ -238,7 +237,7 @@ namespace EE_LightingForACAD
                     busbar3.Linetype = "ACAD_ISO02W100";
                     busbar3.LinetypeScale = 0.2;
                     currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
-                    objId = currSpaceBTR.AppendEntity(busbar3);
+                    currSpaceBTR.AppendEntity(busbar3);
                     trans.AddNewlyCreatedDBObject(busbar3, true);
 
                     // Draws a short vertical end mark at the right end of each of the three
@@ -251,7 +250,7 @@ namespace EE_LightingForACAD
                         busbarFiveEnd.Linetype = "Continuous";
                         busbarFiveEnd.LinetypeScale = 0.2;
                         currSpaceBTR = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
-                        objId = currSpaceBTR.AppendEntity(busbarFiveEnd);
+                        currSpaceBTR.AppendEntity(busbarFiveEnd);
                         trans.AddNewlyCreatedDBObject(busbarFiveEnd, true);
                     }
                 }
