@@ -93,7 +93,7 @@ namespace EE_LightingForACAD
             double specTextHeight = 2.5;
             string specTableStyleName = "Down Side";
             string groupeNumber = "";
-            int specTableColumnCount = 3;
+            int specTableRowCount = 3;
             double specTableColumnWidth = 30;
 
             //Координаты точки вставки
@@ -565,7 +565,7 @@ namespace EE_LightingForACAD
                     // SetSize takes rows first and columns second, so this gives 3 rows, one for
                     // the name, one for power and one for current, and one column per group. Every
                     // group must therefore have its three cells filled in the loop below.
-                    tb.SetSize(specTableColumnCount, scheme.oneBox[i].boxGroupe.Count);
+                    tb.SetSize(specTableRowCount, scheme.oneBox[i].boxGroupe.Count);
                     tb.Position = new Point3d(x0 + emergencyConOffset, y0 + textTableOffset + i * availableOffset, 0.0);
                     tb.ScaleFactors = new Scale3d(1.0, 1.0, 1.0);
 
