@@ -106,7 +106,7 @@ namespace EE_LightingForACAD
             double switcherOffset = -37;    // Смещение по вертикали для автоматических выключателей относительно предыдущего
             double groupeOffset = 30;       // Смещение по горизонтали для автоматических выключателей
             double emergencySwOffset = 145; // Смещение по горизонтали для выключателя аварийного отключения
-            double emergencyConOffset = 85; // Смещение по горизонтали для таблиц запроса на электроэнергию
+            double textTableXOffset = 85; // Смещение по горизонтали для таблиц запроса на электроэнергию
             double textTableOffset = -166;  // Смещение по вертикали для таблиц запроса на электроэнергию
 
             //Переменные для атрибутов
@@ -566,7 +566,7 @@ namespace EE_LightingForACAD
                     // the name, one for power and one for current, and one column per group. Every
                     // group must therefore have its three cells filled in the loop below.
                     tb.SetSize(specTableRowCount, scheme.oneBox[i].boxGroupe.Count);
-                    tb.Position = new Point3d(x0 + emergencyConOffset, y0 + textTableOffset + i * availableOffset, 0.0);
+                    tb.Position = new Point3d(x0 + textTableXOffset, y0 + textTableOffset + i * availableOffset, 0.0);
                     tb.ScaleFactors = new Scale3d(1.0, 1.0, 1.0);
 
                     tb.SetColumnWidth(specTableColumnWidth);
