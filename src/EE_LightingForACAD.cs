@@ -571,8 +571,7 @@ namespace EE_LightingForACAD
 
                     tb.SetColumnWidth(specTableColumnWidth);
 
-                    BlockTable btTables = trans.GetObject(blockdb.BlockTableId, OpenMode.ForRead) as BlockTable;
-                    BlockTableRecord btr = trans.GetObject(btTables[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
+                    BlockTableRecord btr = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                     btr.AppendEntity(tb);
                     trans.AddNewlyCreatedDBObject(tb, true);
 
